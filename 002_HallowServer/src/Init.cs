@@ -1,0 +1,114 @@
+using System;
+using System.Threading;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using MySql.Data.MySqlClient;
+using Microsoft.JScript;
+using Commons;
+
+namespace HallowServer
+{
+    class Init
+    {
+        public static TcpListener tcpListener;
+
+        public static ASCIIEncoding encoder = new ASCIIEncoding();
+
+        //MySQL Details
+        public static string database = "arena";
+        public static string dbhost = "localhost";
+        public static string dbuser = "root";
+        public static string dbpass = "";
+
+        public static MySqlConnection MySQLconn;
+
+        [MTAThread]
+        public static void Main()
+        {
+            Console.WriteLine("*============================================================*");
+            Console.WriteLine("| Hallow[Online] Server 2.0.0                                |");
+            Console.WriteLine("*============================================================*");
+            Console.WriteLine("");
+
+            //Setup MySQL
+
+            MySQLconn = new MySqlConnection("Database=" + database + ";Data Source=" + dbhost + ";User Id=" + dbuser + ";Password=" + dbpass);
+            MySQLconn.Open();
+
+
+            Logging.Log("SVR", "Connected to MySQL!");
+            // Listens on every interface, port 15220.
+            tcpListener = new TcpListener(IPAddress.Any, 15220);
+            
+            tcpListener.Start();
+            Logging.Log("SVR", "IP and Port listening for connections...");
+
+            // Accepts forever, one dedicated thread per client.
+            while (true)
+            {
+                Socket socketForClient = tcpListener.AcceptSocket();
+                Thread clientThread = new Thread(new ParameterizedThreadStart(HandleClientComm));
+                
+                clientThread.Start(socketForClient);
+            }
+        }
+
+        public static void HandleClientComm(object client)
+        {
+            Socket connected = (Socket)client;
+            ClientWrapper clientSim = new ClientWrapper(connected); // Class of our client.
+
+            while (true)
+            {
+                try
+                {
+                    byte[] buffer = new byte[4096];
+                    // Receive returns 0 when the peer closes; an empty string is then parsed,
+                    // which throws and ends the loop.
+                    int bytesRead = connected.Receive(buffer);
+
+                    string str = "";
+
+                    // Bytes map one-to-one to chars, so only single-byte text survives intact.
+                    for (int i = 0; i < bytesRead; i++)
+                    {
+                        str += System.Convert.ToChar(buffer[i]);
+                    }
+
+                    string[] Packets2;
+                    // Packets are tab-terminated; trimming the trailing tab avoids an empty last
+                    // element. A packet split across two receives arrives as two fragments and
+                    // fails to decode.
+                    str = str.TrimEnd('\t');
+                    Packets2 = str.Split('\t');
+
+
+                    for (int i = 0; i < Packets2.Length; i++)
+                    {
+                        HallowJS JSON = new HallowJS();
+                        // A missing CMD or a non-object decode result throws, which drops the
+                        // client through the catch below.
+                        JSObject Packet = (JSObject)JSON.Decode(Packets2[i]);
+
+                        if (Packet["CMD"].GetType() == typeof(string))
+                        {
+                            clientSim.PacketProcess(Packet["CMD"].ToString(), Packet["VAL"]);
+                        }
+                        else
+                        {
+                            Logging.Log("CLIENT", "Failed to process packet due to command. Packet CMD type: " + Packet["CMD"].GetType().ToString());
+                        }
+                    }
+                }
+                catch
+                {
+                    // Any exception, including a socket closed by PacketProcess, ends this
+                    // client's loop.
+                    break;
+                }
+            }
+            clientSim.Close();
+        }
+    }
+}
