@@ -86,9 +86,13 @@ namespace HallowServer
             }
         }
 
+        /// <summary>
+        /// Runs twice after an invalid command (from PacketProcess, then after the receive loop), so
+        /// only a socket that is still connected is disconnected.
+        /// </summary>
         public void Close()
         {
-            tcpClient.Disconnect(true);
+            if (tcpClient.Connected) tcpClient.Disconnect(true);
             tcpClient.Close();
             Logging.Log("CLIENT", "Connection closed.");
         }
@@ -96,8 +100,8 @@ namespace HallowServer
         public void SendPacket(object data)
         {
             JSObject packet = (JSObject)data;
-            // Packets are sent without a tab terminator, unlike the incoming framing.
-            tcpClient.Send(encoder.GetBytes(JSON.Encode(packet).ToString()));
+            // Each packet ends with a tab, the same framing as the incoming packets.
+            tcpClient.Send(encoder.GetBytes(JSON.Encode(packet).ToString() + "\t"));
         }
     }
 }
