@@ -74,6 +74,38 @@ namespace HallowTests
         }
 
         [Fact]
+        public void PacketSplitAcrossReceivesIsJoined()
+        {
+            StartServer();
+            using (TcpClient client = new TcpClient("127.0.0.1", 15220))
+            {
+                byte[] start = Encoding.ASCII.GetBytes("{\"CMD\":\"LOGIN\",\"VAL\":");
+                client.GetStream().Write(start, 0, start.Length);
+                Thread.Sleep(200);
+                Assert.Equal("{\"CMD\":\"LOGIN_RET\",\"VAL\":true}\t", Exchange(client, "{\"username\":\"test\",\"password\":\"test\"}}"));
+            }
+        }
+
+        [Fact]
+        public void ConcurrentLoginsAllAnswer()
+        {
+            StartServer();
+            string[] replies = new string[64];
+            Thread[] clients = new Thread[8];
+            for (int c = 0; c < clients.Length; c++)
+            {
+                int first = c * 8;
+                clients[c] = new Thread(() =>
+                {
+                    for (int i = first; i < first + 8; i++) replies[i] = Login("test", "test");
+                });
+                clients[c].Start();
+            }
+            foreach (Thread client in clients) client.Join();
+            Assert.All(replies, reply => Assert.Equal("{\"CMD\":\"LOGIN_RET\",\"VAL\":true}\t", reply));
+        }
+
+        [Fact]
         public void InvalidCommandDropsOnlyThatClient()
         {
             StartServer();

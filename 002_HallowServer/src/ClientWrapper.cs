@@ -16,8 +16,8 @@ namespace HallowServer
         public Socket tcpClient;
         private ASCIIEncoding encoder = new ASCIIEncoding();
         /// <summary>
-        /// Every client shares the single connection opened in Main, so queries from concurrent
-        /// client threads go through the same connection object.
+        /// Every client shares the single connection opened in Main; Login locks it while it
+        /// queries.
         /// </summary>
         public MySqlConnection MySQLconn = Init.MySQLconn;
         public static HallowJS JSON = new HallowJS();
@@ -41,24 +41,29 @@ namespace HallowServer
             JSObject lVAL = (JSObject)VAL;
             string username = Filters.ChatTXT((string)lVAL["username"]);
             string password = Filters.mdx((string)lVAL["password"]);
-            MySqlCommand command = new MySqlCommand("SELECT * FROM accounts WHERE (username = ?username) and (password = ?password)", MySQLconn);
-            command.Parameters.AddWithValue("?username", username);
-            command.Parameters.AddWithValue("?password", password);
-            command.Prepare();
-            Console.WriteLine(command.CommandText);
-            MySqlDataReader DataReader = command.ExecuteReader();
-            
-            // Any matching row sets LoggedIn; column 0 is taken as the user id and column 1 as the
-            // name, so the table's column order matters.
-            while (DataReader.Read())
+            // Clients run on their own threads and share one connection, so only one of them
+            // queries it at a time.
+            lock (MySQLconn)
             {
-                LoggedIn = true;
-                userid = DataReader.GetInt32(0);
-                Logging.Log("SVR", DataReader.GetString(1) + " logged in.");
-            }
+                MySqlCommand command = new MySqlCommand("SELECT * FROM accounts WHERE (username = ?username) and (password = ?password)", MySQLconn);
+                command.Parameters.AddWithValue("?username", username);
+                command.Parameters.AddWithValue("?password", password);
+                command.Prepare();
+                Console.WriteLine(command.CommandText);
+                MySqlDataReader DataReader = command.ExecuteReader();
+            
+                // Any matching row sets LoggedIn; column 0 is taken as the user id and column 1 as the
+                // name, so the table's column order matters.
+                while (DataReader.Read())
+                {
+                    LoggedIn = true;
+                    userid = DataReader.GetInt32(0);
+                    Logging.Log("SVR", DataReader.GetString(1) + " logged in.");
+                }
                 
-            // The reader must be closed before this connection can run another command.
-            DataReader.Close();
+                // The reader must be closed before this connection can run another command.
+                DataReader.Close();
+            }
 
             JSObject data = new JSObject();
             data["CMD"] = "LOGIN_RET";

@@ -58,17 +58,19 @@ namespace HallowServer
         {
             Socket connected = (Socket)client;
             ClientWrapper clientSim = new ClientWrapper(connected); // Class of our client.
+            // The text after the last tab, a packet still being received.
+            string pending = "";
 
             while (true)
             {
                 try
                 {
                     byte[] buffer = new byte[4096];
-                    // Receive returns 0 when the peer closes; an empty string is then parsed,
-                    // which throws and ends the loop.
+                    // Receive returns 0 when the peer closes, which ends the loop.
                     int bytesRead = connected.Receive(buffer);
+                    if (bytesRead == 0) break;
 
-                    string str = "";
+                    string str = pending;
 
                     // Bytes map one-to-one to chars, so only single-byte text survives intact.
                     for (int i = 0; i < bytesRead; i++)
@@ -77,9 +79,11 @@ namespace HallowServer
                     }
 
                     string[] Packets2;
-                    // Packets are tab-terminated; trimming the trailing tab avoids an empty last
-                    // element. A packet split across two receives arrives as two fragments and
-                    // fails to decode.
+                    // Packets are tab-terminated; a packet split across receives waits in pending
+                    // until its tab arrives. Trimming the trailing tab avoids an empty last element.
+                    pending = str.Substring(str.LastIndexOf('\t') + 1);
+                    str = str.Substring(0, str.Length - pending.Length);
+                    if (str.Length == 0) continue;
                     str = str.TrimEnd('\t');
                     Packets2 = str.Split('\t');
 
