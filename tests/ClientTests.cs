@@ -2,6 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using HallowOnline;
 using Irrlicht.GUI;
@@ -81,6 +84,29 @@ namespace HallowTests
             Until(() => GUI.Scene == "CHARACTER_SELECTION");
             Assert.True(SocketConnection.Connected);
 
+            Type("[ESC]");
+            Until(() => GUI.GUITable.ContainsKey("Exit_btn"));
+            Exit();
+        }
+
+        [Fact]
+        public void ReplySplitAcrossReadsIsJoined()
+        {
+            Start();
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            SocketConnection.tcpClient = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            SocketConnection.Connected = true;
+            new Thread(SocketConnection.ProcessSocketData).Start();
+            using (Socket server = listener.AcceptSocket())
+            {
+                server.Send(Encoding.ASCII.GetBytes("{\"CMD\":\"LOGIN_RET\","));
+                Thread.Sleep(200);
+                server.Send(Encoding.ASCII.GetBytes("\"VAL\":true}\t"));
+                Until(() => GUI.Scene == "CHARACTER_SELECTION");
+                Assert.True(SocketConnection.Connected);
+            }
+            listener.Stop();
             Type("[ESC]");
             Until(() => GUI.GUITable.ContainsKey("Exit_btn"));
             Exit();

@@ -64,44 +64,49 @@ namespace HallowOnline
             {
                 // Set once the device is running. Nothing here ever resets it after the loop ends.
                 device_ready = true;
-                // While Scene is null, SwitchScene is in progress, so drawing is skipped to avoid
-                // casting a half-swapped SceneOBJ.
-                if (device.WindowActive && Scene != null)
+                // Packets are handled on the socket thread under this same lock, so a scene switch
+                // never happens in the middle of a frame.
+                lock (this)
                 {
-                    device.VideoDriver.BeginScene(true, true, new Color(255, 255, 255, 255));
-                    device.SceneManager.DrawAll();
-
-                    //Scene specific operations here; normally they would be transported over to their own file
-                    switch(Scene)
+                    // While Scene is null, SwitchScene is in progress, so drawing is skipped to avoid
+                    // casting a half-swapped SceneOBJ.
+                    if (device.WindowActive && Scene != null)
                     {
-                        case "LOGIN":
-                            SceneLogin Login = (SceneLogin)SceneOBJ;
-                            Login.Draw();
-                            break;
-                        case "CHARACTER_SELECTION":
-                            SceneCharacter_Selection CharSel = (SceneCharacter_Selection)SceneOBJ;
-                            CharSel.Draw();
-                            break;
-                        case "CHARACTER_NEW":
-                            SceneCharacter_New CharNew = (SceneCharacter_New)SceneOBJ;
-                            CharNew.Draw();
-                            break;
-                        case "GAME_MAP":
-                            SceneGame_Map GameMap = (SceneGame_Map)SceneOBJ;
-                            GameMap.Draw();
-                            break;
-                        case "GAME_BATTLE":
-                            SceneGame_Battle GameBattle = (SceneGame_Battle)SceneOBJ;
-                            GameBattle.Draw();
-                            break;
-                    }
-                    device.GUIEnvironment.DrawAll();
+                        device.VideoDriver.BeginScene(true, true, new Color(255, 255, 255, 255));
+                        device.SceneManager.DrawAll();
 
-                    device.VideoDriver.EndScene();
-                    // The FPS is tracked but not shown anywhere.
-                    if (lastFPS != device.VideoDriver.FPS)
-                    {
-                        lastFPS = device.VideoDriver.FPS;
+                        //Scene specific operations here; normally they would be transported over to their own file
+                        switch(Scene)
+                        {
+                            case "LOGIN":
+                                SceneLogin Login = (SceneLogin)SceneOBJ;
+                                Login.Draw();
+                                break;
+                            case "CHARACTER_SELECTION":
+                                SceneCharacter_Selection CharSel = (SceneCharacter_Selection)SceneOBJ;
+                                CharSel.Draw();
+                                break;
+                            case "CHARACTER_NEW":
+                                SceneCharacter_New CharNew = (SceneCharacter_New)SceneOBJ;
+                                CharNew.Draw();
+                                break;
+                            case "GAME_MAP":
+                                SceneGame_Map GameMap = (SceneGame_Map)SceneOBJ;
+                                GameMap.Draw();
+                                break;
+                            case "GAME_BATTLE":
+                                SceneGame_Battle GameBattle = (SceneGame_Battle)SceneOBJ;
+                                GameBattle.Draw();
+                                break;
+                        }
+                        device.GUIEnvironment.DrawAll();
+
+                        device.VideoDriver.EndScene();
+                        // The FPS is tracked but not shown anywhere.
+                        if (lastFPS != device.VideoDriver.FPS)
+                        {
+                            lastFPS = device.VideoDriver.FPS;
+                        }
                     }
                 }
             }
@@ -110,7 +115,8 @@ namespace HallowOnline
         }
         /// <summary>
         /// Runs on whichever thread raised the event or packet. The render loop pauses because
-        /// Scene is set to null first, and resumes only when the new name is assigned at the end.
+        /// Scene is set to null first, and resumes only when the new name is assigned at the end;
+        /// a packet's switch also holds the lock that the render loop takes for each frame.
         /// </summary>
         public void SwitchScene(string nscene)
         {

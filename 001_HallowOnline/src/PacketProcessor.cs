@@ -24,33 +24,37 @@ namespace HallowOnline
             IGUIElement LoginBox_Password;
             IGUIElement Login_Button;
 
-            switch (CMD)
+            // Locks the GUI as its render loop does, so the scene does not change during a frame.
+            lock (GUI)
             {
-                case "LOGIN_RET":
-                    // These lookups assume the login scene is active. If another scene is active
-                    // they return null, and the exception ends the socket thread.
-                    LoginBox_Username = (IGUIElement)GUI.GUITable["LoginBox_Username"];
-                    LoginBox_Password = (IGUIElement)GUI.GUITable["LoginBox_Password"];
-                    Login_Button = (IGUIElement)GUI.GUITable["Login_btn"];
+                switch (CMD)
+                {
+                    case "LOGIN_RET":
+                        // These lookups assume the login scene is active. If another scene is active
+                        // they return null, and the exception ends the socket thread.
+                        LoginBox_Username = (IGUIElement)GUI.GUITable["LoginBox_Username"];
+                        LoginBox_Password = (IGUIElement)GUI.GUITable["LoginBox_Password"];
+                        Login_Button = (IGUIElement)GUI.GUITable["Login_btn"];
 
-                    LoginBox_Username.Text = "";
-                    LoginBox_Password.Text = "";
-                    GUI.SceneVars["hiddenpass"] = "";
+                        LoginBox_Username.Text = "";
+                        LoginBox_Password.Text = "";
+                        GUI.SceneVars["hiddenpass"] = "";
 
-                    // Success needs the status key, which exists only after the login scene has
-                    // drawn once. Otherwise the failure message is stored instead.
-                    if ((string)VAL == "true" && GUI.SceneVars.ContainsKey("status"))
-                    {
-                        GUI.SceneVars["status"] = "You've been successfully logged in!";
-                        // SwitchScene clears SceneVars, so the success message set above is
-                        // dropped.
-                        GUI.SwitchScene("CHARACTER_SELECTION");
-                    }
-                    else
-                    {
-                        GUI.SceneVars["status"] = "We failed to log you in with the information you gave us.";
-                    }
-                    break;
+                        // Success needs the status key, which exists only after the login scene has
+                        // drawn once. Otherwise the failure message is stored instead.
+                        if ((string)VAL == "true" && GUI.SceneVars.ContainsKey("status"))
+                        {
+                            GUI.SceneVars["status"] = "You've been successfully logged in!";
+                            // SwitchScene clears SceneVars, so the success message set above is
+                            // dropped.
+                            GUI.SwitchScene("CHARACTER_SELECTION");
+                        }
+                        else
+                        {
+                            GUI.SceneVars["status"] = "We failed to log you in with the information you gave us.";
+                        }
+                        break;
+                }
             }
         }
         public static void Login(string username, string password)

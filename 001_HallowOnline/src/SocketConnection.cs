@@ -38,13 +38,13 @@ namespace HallowOnline
                 // leaves Connected false.
                 tcpClient.Connect("127.0.0.1", 15220);
 
+                //Mark this so that the system knows its online, before the thread can mark it offline
+                Connected = true;
+
                 //Create Thread
                 clientThread = new Thread(ProcessSocketData);
                 clientThread.Start();
                 System.Console.WriteLine("Connected to server!");
-
-                //Mark this so that the system knows its online
-                Connected = true;
             }
             catch
             {
@@ -56,25 +56,30 @@ namespace HallowOnline
 
         public static void ProcessSocketData()
         {
-            
+            // The text after the last tab, a message still being received.
+            string pending = "";
             while (true)
             {
-                // Each Read may hold several messages, or only part of one. A message split across
-                // two reads fails to decode, which ends the loop.
+                // Each Read may hold several messages, or only part of one. The part after the last
+                // tab waits in pending until the rest arrives.
                 Stream ns = tcpClient.GetStream();
 
                 byte[] data = new byte[4096];
                 try
                 {
-                    // A Read of zero means the server closed the connection. The loop then decodes
-                    // an empty string; if that throws, the loop breaks.
+                    // A Read of zero means the server closed the connection, which ends the loop.
                     int texton = ns.Read(data, 0, 4096);
-                    string datatext = "";
+                    if (texton == 0) break;
+                    string datatext = pending;
 
                     for (int i = 0; i < texton; i++)
                     {
                         datatext += Convert.ToChar(data[i]);
                     }
+
+                    pending = datatext.Substring(datatext.LastIndexOf('\t') + 1);
+                    datatext = datatext.Substring(0, datatext.Length - pending.Length);
+                    if (datatext.Length == 0) continue;
 
                     //Remove any TABs from the end of the string, usually only occurs when a network stream expects more data, but we don't have that much
                     datatext = datatext.TrimEnd('\t');
@@ -106,7 +111,7 @@ namespace HallowOnline
         }
         public static void Disconnect()
         {
-            if (Connected) tcpClient.Close();
+            if (tcpClient != null) tcpClient.Close();
         }
         public static void SocketSend(string data)
         {
