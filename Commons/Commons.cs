@@ -34,15 +34,15 @@ namespace Commons
         /// <summary>
         /// The lowercase hex MD5 of the text's ASCII bytes, the form of the accounts table's passwords.
         /// </summary>
-        public static string mdx(string text)
+        public static string md5(string text)
         {
             return Convert.ToHexStringLower(MD5.HashData(Encoding.ASCII.GetBytes(text)));
         }
 
         /// <summary>
-        /// The mask once per character of the text: Serialize("abc", "*") is "***".
+        /// The mask once per character of the text: Mask("abc", "*") is "***".
         /// </summary>
-        public static string Serialize(string text, string mask)
+        public static string Mask(string text, string mask)
         {
             StringBuilder masked = new StringBuilder();
             for (int i = 0; i < text.Length; i++) masked.Append(mask);

@@ -51,8 +51,8 @@ namespace HallowTests
         {
             Assert.Equal("ab c~", Filters.ChatTXT("a\tb\b c\u007f~\0é"));
             Assert.Equal("", Filters.ChatTXT("\b"));
-            Assert.Equal("098f6bcd4621d373cade4e832627b4f6", Filters.mdx("test"));
-            Assert.Equal("***", Filters.Serialize("abc", "*"));
+            Assert.Equal("098f6bcd4621d373cade4e832627b4f6", Filters.md5("test"));
+            Assert.Equal("***", Filters.Mask("abc", "*"));
         }
     }
 }

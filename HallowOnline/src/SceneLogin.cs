@@ -92,7 +92,7 @@ namespace HallowOnline
                     GUI.SceneVars["hiddenpass"] = hpass;
                     // The typed character has already reached the box on key-down, so it is masked
                     // here to match hpass in length.
-                    LoginBox_Password.Text = Commons.Filters.Serialize(LoginBox_Password.Text, "*");
+                    LoginBox_Password.Text = Commons.Filters.Mask(LoginBox_Password.Text, "*");
                     return true;
                 }
                 else
@@ -100,7 +100,7 @@ namespace HallowOnline
                     if (IEvent.Key == KeyCode.KEY_DELETE)
                     {
                         // Delete restores the mask instead of changing hpass.
-                        LoginBox_Password.Text = Commons.Filters.Serialize(hpass, "*");
+                        LoginBox_Password.Text = Commons.Filters.Mask(hpass, "*");
                     }
                     else if (IEvent.Key == KeyCode.KEY_BACK)
                     {

@@ -68,11 +68,11 @@ namespace HallowOnline
                 try
                 {
                     // A Read of zero means the server closed the connection, which ends the loop.
-                    int texton = ns.Read(data, 0, 4096);
-                    if (texton == 0) break;
+                    int bytesRead = ns.Read(data, 0, 4096);
+                    if (bytesRead == 0) break;
                     string datatext = pending;
 
-                    for (int i = 0; i < texton; i++)
+                    for (int i = 0; i < bytesRead; i++)
                     {
                         datatext += Convert.ToChar(data[i]);
                     }

@@ -13,7 +13,7 @@ namespace HallowServer
     /// </summary>
     class ClientWrapper
     {
-        public Socket tcpClient;
+        public Socket socket;
         private ASCIIEncoding encoder = new ASCIIEncoding();
         /// <summary>
         /// Every client shares the single connection opened in Main; Login locks it while it
@@ -29,18 +29,18 @@ namespace HallowServer
         public ClientWrapper(object client)
         {
             Logging.Log("CLIENT", "Connection made.");
-            tcpClient = (Socket)client;
+            socket = (Socket)client;
         }
 
         /// <summary>
         /// Expects a JSObject with string "username" and "password" members; the password is passed
-        /// through Filters.mdx before comparison, so the table stores that form.
+        /// through Filters.md5 before comparison, so the table stores that form.
         /// </summary>
         public void Login(object VAL)
         {
             JSObject lVAL = (JSObject)VAL;
             string username = Filters.ChatTXT((string)lVAL["username"]);
-            string password = Filters.mdx((string)lVAL["password"]);
+            string password = Filters.md5((string)lVAL["password"]);
             // Clients run on their own threads and share one connection, so only one of them
             // queries it at a time.
             lock (MySQLconn)
@@ -97,8 +97,8 @@ namespace HallowServer
         /// </summary>
         public void Close()
         {
-            if (tcpClient.Connected) tcpClient.Disconnect(true);
-            tcpClient.Close();
+            if (socket.Connected) socket.Disconnect(true);
+            socket.Close();
             Logging.Log("CLIENT", "Connection closed.");
         }
 
@@ -106,7 +106,7 @@ namespace HallowServer
         {
             JSObject packet = (JSObject)data;
             // Each packet ends with a tab, the same framing as the incoming packets.
-            tcpClient.Send(encoder.GetBytes(JSON.Encode(packet).ToString() + "\t"));
+            socket.Send(encoder.GetBytes(JSON.Encode(packet).ToString() + "\t"));
         }
     }
 }

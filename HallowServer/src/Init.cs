@@ -78,22 +78,22 @@ namespace HallowServer
                         str += System.Convert.ToChar(buffer[i]);
                     }
 
-                    string[] Packets2;
+                    string[] Packets;
                     // Packets are tab-terminated; a packet split across receives waits in pending
                     // until its tab arrives. Trimming the trailing tab avoids an empty last element.
                     pending = str.Substring(str.LastIndexOf('\t') + 1);
                     str = str.Substring(0, str.Length - pending.Length);
                     if (str.Length == 0) continue;
                     str = str.TrimEnd('\t');
-                    Packets2 = str.Split('\t');
+                    Packets = str.Split('\t');
 
 
-                    for (int i = 0; i < Packets2.Length; i++)
+                    for (int i = 0; i < Packets.Length; i++)
                     {
                         HallowJS JSON = new HallowJS();
                         // A missing CMD or a non-object decode result throws, which drops the
                         // client through the catch below.
-                        JSObject Packet = (JSObject)JSON.Decode(Packets2[i]);
+                        JSObject Packet = (JSObject)JSON.Decode(Packets[i]);
 
                         if (Packet["CMD"].GetType() == typeof(string))
                         {
