@@ -79,24 +79,19 @@ namespace HallowOnline
                         switch(Scene)
                         {
                             case "LOGIN":
-                                SceneLogin Login = (SceneLogin)SceneOBJ;
-                                Login.Draw();
+                                ((SceneLogin)SceneOBJ).Draw();
                                 break;
                             case "CHARACTER_SELECTION":
-                                SceneCharacter_Selection CharSel = (SceneCharacter_Selection)SceneOBJ;
-                                CharSel.Draw();
+                                ((SceneCharacter_Selection)SceneOBJ).Draw();
                                 break;
                             case "CHARACTER_NEW":
-                                SceneCharacter_New CharNew = (SceneCharacter_New)SceneOBJ;
-                                CharNew.Draw();
+                                ((SceneCharacter_New)SceneOBJ).Draw();
                                 break;
                             case "GAME_MAP":
-                                SceneGame_Map GameMap = (SceneGame_Map)SceneOBJ;
-                                GameMap.Draw();
+                                ((SceneGame_Map)SceneOBJ).Draw();
                                 break;
                             case "GAME_BATTLE":
-                                SceneGame_Battle GameBattle = (SceneGame_Battle)SceneOBJ;
-                                GameBattle.Draw();
+                                ((SceneGame_Battle)SceneOBJ).Draw();
                                 break;
                         }
                         device.GUIEnvironment.DrawAll();
@@ -146,7 +141,7 @@ namespace HallowOnline
                 }
             }
 
-            //Switch to the next empowered...
+            //Switch to the next scene...
             //Tell the OBJ about it...
             switch (nscene)
             {
@@ -192,10 +187,7 @@ namespace HallowOnline
             if (y < 0) y += 768;
             
             // This is a 1x1 rectangle. Font.Draw with clipping off lets the text extend past it.
-            int x2 = x+1;
-            int y2 = y+1;
-
-            return new Rect(x, y, x2, y2);
+            return new Rect(x, y, x + 1, y + 1);
         }
         public Rect Pos(int x, int y, int width, int height)
         {

@@ -92,9 +92,8 @@ namespace HallowOnline
         }
         public static void SendPacket(object data)
         {
-             JSObject dPack = (JSObject)data;
              // SocketSend adds the tab that ends the message.
-             SocketConnection.SocketSend(JSON.Encode(dPack).ToString());
+             SocketConnection.SocketSend(JSON.Encode((JSObject)data));
         }
     }
 }

@@ -68,7 +68,7 @@ namespace HallowOnline
                 try
                 {
                     // A Read of zero means the server closed the connection, which ends the loop.
-                    int bytesRead = ns.Read(data, 0, 4096);
+                    int bytesRead = ns.Read(data, 0, data.Length);
                     if (bytesRead == 0) break;
                     string datatext = pending;
 

@@ -104,9 +104,8 @@ namespace HallowServer
 
         public void SendPacket(object data)
         {
-            JSObject packet = (JSObject)data;
             // Each packet ends with a tab, the same framing as the incoming packets.
-            socket.Send(encoder.GetBytes(JSON.Encode(packet).ToString() + "\t"));
+            socket.Send(encoder.GetBytes(JSON.Encode((JSObject)data) + "\t"));
         }
     }
 }
