@@ -1,5 +1,5 @@
 -- The server's database: Init opens `arena`, and ClientWrapper.Login reads column 0 of `accounts`
--- as the user id and column 1 as the name. Passwords are stored as Filters.mdx gives them (MD5 hex).
+-- as the user id and column 1 as the name. Passwords are stored as Filters.md5 gives them (MD5 hex).
 CREATE DATABASE IF NOT EXISTS arena;
 USE arena;
 CREATE TABLE IF NOT EXISTS accounts (
